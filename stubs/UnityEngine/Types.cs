@@ -17,7 +17,6 @@ namespace UnityEngine
 
     public struct Vector3
     {
-        public float x, y, z;
     }
 
     public struct Quaternion
@@ -27,14 +26,13 @@ namespace UnityEngine
 
     public struct Color
     {
-        public float r, g, b, a;
+        public float r, g, b;
 
         public Color(float r, float g, float b)
         {
             this.r = r;
             this.g = g;
             this.b = b;
-            a = 1;
         }
 
         public static Color green => new Color(0, 1, 0);
