@@ -50,12 +50,14 @@ public static class Program
             case "click":
                 Button button = Find<Button>(name);
                 Toggle toggle = Find<Toggle>(name);
-                button?.onClick.Invoke();
-                if (button == null && toggle != null)
+                if (done = button != null)
+                {
+                    button.onClick.Invoke();
+                }
+                else if (done = toggle != null)
                 {
                     toggle.isOn = !toggle.isOn;
                 }
-                done = button != null || toggle != null;
                 break;
             case "block":
                 Transform grid = Find<GridLayoutGroup>("GridHolder")?.gameObject.transform;
@@ -100,7 +102,10 @@ public static class Program
         }
     }
 
-    static T Find<T>(string name) where T : Component
+    /// <summary>
+    /// 场景中第一个叫这个名字、带 T 组件的激活物体的 T 组件
+    /// </summary>
+    public static T Find<T>(string name) where T : Component
     {
         return Engine.Live().Where(obj => obj.name == name).Select(obj => obj.GetComponent<T>()).FirstOrDefault(c => c != null);
     }

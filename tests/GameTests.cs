@@ -37,8 +37,7 @@ public class GameTests
     }
 
     static bool Live(string name) => Engine.Live().Any(g => g.name == name);
-    static T Find<T>(string name) where T : Component => Engine.Live().Where(g => g.name == name).Select(g => g.GetComponent<T>()).First(c => c != null);
-    static Color[] Blocks() => Find<Transform>("GridHolder").Cast<Transform>().Select(b => b.GetComponent<Image>().color).ToArray();
+    static Color[] Blocks() => Program.Find<Transform>("GridHolder").Cast<Transform>().Select(b => b.GetComponent<Image>().color).ToArray();
     static int Odd() => Array.FindIndex(Blocks(), c => Blocks().Count(b => b.Equals(c)) == 1);
     static string Right() => "block " + Odd();
     static string Wrong() => "block " + (Odd() == 0 ? 1 : 0);
@@ -107,7 +106,7 @@ public class GameTests
         Play("wait 2");
         Score("Endless", 1);
         Assert.Contains("== 04-endless ==", Play("click Again"));
-        Assert.Equal("0", Find<Text>("ScoreText").text);
+        Assert.Equal("0", Program.Find<Text>("ScoreText").text);
         Assert.False(Live("GameOverPanel"));
         Play(Wrong(), "click GiveUp");
         Assert.Contains("== 01-start ==", Play("click Menu"));
@@ -135,9 +134,9 @@ public class GameTests
         Assert.Contains("♪ Effect", Play(Right()));
         Assert.Equal(4, Blocks().Length);
         Play("wait 0.4");
-        Assert.Equal("1", Find<Text>("ScoreText").text);
+        Assert.Equal("1", Program.Find<Text>("ScoreText").text);
         Assert.Equal(9, Blocks().Length);
-        Assert.True(Find<Slider>("Timer").value > 4.5f);
+        Assert.True(Program.Find<Slider>("Timer").value > 4.5f);
     }
 
     [Fact]
@@ -191,7 +190,7 @@ public class GameTests
         Assert.True(Live("NameInputPanel"));
         Assert.Contains("昵称不能为空", Play("click OK"));
         Assert.Contains("提交成功", Play("type NameText " + player, "click OK"));
-        Assert.Equal(Color.green, Find<Text>("InfoText").color);
+        Assert.Equal(Color.green, Program.Find<Text>("InfoText").color);
         GameScore row = Assert.Single(Rows(player));
         Assert.Equal("1", row.scoreClassic.ToString());
         Assert.Null(row.scoreEndless);
@@ -282,7 +281,7 @@ public class GameTests
         Program.Boot();
         Play("wait 2", "click Timer", "wait 2");
         Play(Wrong(), "wait 10");
-        Assert.True(Find<Slider>("Timer").value > 2.9f);
+        Assert.True(Program.Find<Slider>("Timer").value > 2.9f);
         Play("click Reborn", "wait 2.5");
         Assert.False(Live("GameOverPanel"));
         Assert.Contains("♪ TimeOver", Play("wait 0.6"));
