@@ -38,7 +38,12 @@ public class GameTests
 
     static bool Live(string name) => Engine.Live().Any(g => g.name == name);
     static Color[] Blocks() => Program.Find<Transform>("GridHolder").Cast<Transform>().Select(b => b.GetComponent<Image>().color).ToArray();
-    static int Odd() => Array.FindIndex(Blocks(), c => Blocks().Count(b => b.Equals(c)) == 1);
+    static int Odd()
+    {
+        Color[] blocks = Blocks();
+        return Array.FindIndex(blocks, c => blocks.Count(b => b.Equals(c)) == 1);
+    }
+
     static string Right() => "block " + Odd();
     static string Wrong() => "block " + (Odd() == 0 ? 1 : 0);
     static string[][] Board() => Engine.Live().Where(g => g.name == "Item" || g.name == "Me").Select(r => r.transform.Cast<Transform>().Select(c => c.GetComponent<Text>().text).ToArray()).ToArray();
