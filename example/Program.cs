@@ -136,7 +136,7 @@ public static class Program
             for (int i = 0; i < children.Length; i++)
             {
                 Color c = children[i].GetComponent<Image>().color;
-                Console.Write(i + ":#" + string.Concat(new[] { c.r, c.g, c.b }.Select(v => ((int)Math.Round(Math.Clamp(v, 0, 1) * 255)).ToString("X2"))) + (i % side == side - 1 ? "\n" : " "));
+                Console.Write(i + ":#" + string.Concat(new[] { c.r, c.g, c.b }.Select(v => ((int)Math.Round(v * 255)).ToString("X2"))) + (i % side == side - 1 ? "\n" : " "));
             }
             return;
         }

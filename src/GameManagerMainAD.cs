@@ -168,9 +168,9 @@ public class GameManagerMainAD : MonoBehaviour
     /// <returns></returns>
     private Color GetCloseColor(Color targetColor)
     {
-        Color closeColor = new Color(Random.Range(targetColor.r - colorMaxOffset, targetColor.r + colorMaxOffset),
-            Random.Range(targetColor.g - colorMaxOffset, targetColor.g + colorMaxOffset),
-            Random.Range(targetColor.b - colorMaxOffset, targetColor.b + colorMaxOffset));
+        Color closeColor = new Color(Mathf.Clamp01(Random.Range(targetColor.r - colorMaxOffset, targetColor.r + colorMaxOffset)),
+            Mathf.Clamp01(Random.Range(targetColor.g - colorMaxOffset, targetColor.g + colorMaxOffset)),
+            Mathf.Clamp01(Random.Range(targetColor.b - colorMaxOffset, targetColor.b + colorMaxOffset)));
         bool isLegal = Mathf.Abs(closeColor.r - targetColor.r) >= colorMinOffset &&
             Mathf.Abs(closeColor.g - targetColor.g) >= colorMinOffset &&
             Mathf.Abs(closeColor.b - targetColor.b) >= colorMinOffset;
