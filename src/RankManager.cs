@@ -344,7 +344,10 @@ public class RankManager : MonoBehaviour
     {
         byte[] b = new byte[4];
 
-        new RNGCryptoServiceProvider().GetBytes(b);
+        using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
+        {
+            rng.GetBytes(b);
+        }
         System.Random r = new System.Random(BitConverter.ToInt32(b, 0));
         string s = null, str = custom;
         if (useNum == true) { str += "0123456789"; }
