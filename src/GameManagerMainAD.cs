@@ -185,14 +185,15 @@ public class GameManagerMainAD : MonoBehaviour
     /// <summary>
     /// 重画 GridHolder 的子物体中的所有子物体
     /// </summary>
+    /// <param name="isRight">是否点中了正确方块；复活时为 false，不加分，也不进入下一关</param>
     /// <returns></returns>
-    private IEnumerator RedrawPanel()
+    private IEnumerator RedrawPanel(bool isRight)
     {
         // 锁定方块点击
         isBlockActive = false;
         // 等待方块动画完成
         yield return new WaitForSeconds(.3f);
-        score += 1;
+        score += isRight ? 1 : 0;
 
         if(gameMode == "Classic")
         {
@@ -203,7 +204,7 @@ public class GameManagerMainAD : MonoBehaviour
         {
             Destroy(GridHolder.transform.GetChild(i).gameObject);
         }
-        level += 1;
+        level += isRight ? 1 : 0;
         DrawPanel(level);
         isBlockActive = true;
     }
@@ -216,7 +217,7 @@ public class GameManagerMainAD : MonoBehaviour
         if (isBlockActive)
         {
             effect.Play();
-            StartCoroutine("RedrawPanel");
+            StartCoroutine(RedrawPanel(true));
         }
     }
 
@@ -249,11 +250,16 @@ public class GameManagerMainAD : MonoBehaviour
             TGSDK.ShowAd(SCENEID);
             TGSDK.AdCloseCallback = ret =>
             {
+                if (gameMode == "Classic")
+                {
+                    timer = levelTime;
+                }
+
                 Time.timeScale = 1;
 
                 adPanel.SetActive(false);
 
-                StartCoroutine("RedrawPanel");
+                StartCoroutine(RedrawPanel(false));
 
                 rebornChance--;
             };
@@ -267,7 +273,7 @@ public class GameManagerMainAD : MonoBehaviour
 
             Time.timeScale = 1;
 
-            StartCoroutine("RedrawPanel");
+            StartCoroutine(RedrawPanel(false));
 
             adPanel.SetActive(false);
 

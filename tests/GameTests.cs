@@ -157,13 +157,14 @@ public class GameTests
     [Fact]
     public void RebornOnceThenGameOver()
     {
-        Play("wait 2", "click Classic");
+        Play("wait 2", "click Classic", "wait 4.8");
         Play(Wrong(), "click Reborn");
         Assert.False(TGSDK.CouldShowAd(GameManagerMainAD.SCENEID));
         Assert.False(Live("AdPanel"));
         Assert.Equal(1, Time.timeScale);
         Play("wait 0.4");
-        Assert.Equal(9, Blocks().Length);
+        Assert.False(Live("GameOverPanel"));
+        Assert.Equal(4, Blocks().Length);
         Play(Wrong());
         Assert.False(Live("AdPanel"));
         Assert.True(Live("GameOverPanel"));

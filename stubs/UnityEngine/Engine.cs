@@ -166,11 +166,6 @@ namespace UnityEngine
         {
             Engine.Resume(new Engine.Routine { owner = this, body = routine });
         }
-
-        public void StartCoroutine(string methodName)
-        {
-            StartCoroutine((IEnumerator)Engine.Call(this, methodName));
-        }
     }
 
     /// <summary>
