@@ -105,7 +105,7 @@ public class RankManager : MonoBehaviour
                     }
 
 
-                    GameObject item = GameObject.Instantiate(Item.gameObject) as GameObject;
+                    GameObject item = GameObject.Instantiate(Item);
                     item.transform.SetParent(GridHolder.transform, false);
 
                     item.transform.Find("RankText").GetComponent<Text>().text = (i + 1).ToString();
@@ -186,7 +186,7 @@ public class RankManager : MonoBehaviour
                         }
                     }
 
-                    GameObject item = GameObject.Instantiate(Item.gameObject) as GameObject;
+                    GameObject item = GameObject.Instantiate(Item);
                     item.transform.SetParent(GridHolder.transform, false);
 
                     item.transform.Find("RankText").GetComponent<Text>().text = (i + 1).ToString();
@@ -266,7 +266,7 @@ public class RankManager : MonoBehaviour
                         }
                     }
 
-                    GameObject item = GameObject.Instantiate(Item.gameObject) as GameObject;
+                    GameObject item = GameObject.Instantiate(Item);
                     item.transform.SetParent(GridHolder.transform, false);
 
                     item.transform.Find("RankText").GetComponent<Text>().text = (i + 1).ToString();

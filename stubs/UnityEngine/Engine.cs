@@ -47,8 +47,6 @@ namespace UnityEngine
             Engine.roots.Add(transform);
         }
 
-        public GameObject gameObject => this;
-
         /// <summary>
         /// 自身与所有父物体都激活时为真
         /// </summary>
