@@ -157,8 +157,7 @@ public class GameManagerMainAD : MonoBehaviour
     /// <returns></returns>
     private Color GetRandomColor()
     {
-        Color color = new Color(Random.value, Random.value, Random.value);
-        return color;
+        return new Color(Random.value, Random.value, Random.value);
     }
 
     /// <summary>
